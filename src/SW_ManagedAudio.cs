@@ -44,7 +44,7 @@ namespace com.hp.siam.provider
                 CxEventLog.Log("CxService::SW_ManagedAudio -> Register OK", EventLogEntryType.Information);
             }
             else
-                CxEventLog.Log("CxService::SW_ManagedAudio -> State.IsRegistered=false", EventLogEntryType.Information);
+                CxEventLog.Log("CxService::SW_ManagedAudio -> State.IsRegistered=true", EventLogEntryType.Information);
         }
 
 
@@ -301,12 +301,17 @@ namespace com.hp.siam.provider
                                         }
                                     }
                                 }
+                                // An accepted SetComponentManagedMode gets exactly one Success item.
+                                execResponse.responses.Add(new SiamExecResponseMethodItem()
+                                {
+                                    Code = (int)ItemDispositionCode.Success,
+                                    Method = exec.Method,
+                                    Info = SiamDirective.ItemDispositionCodeDictionary[ItemDispositionCode.Success]
+                                });
+                                continue;
                             }
                         }
 
-                        // An accepted SetComponentManagedMode still reaches evaluateExecOperation,
-                        // which recognises only RestoreDefaults. Its item therefore carries
-                        // InvalidParameter even after the nested Put ran.
                         State.logger.verbose("Adding directive {0}", exec.Method);
                         // when found, the value will be updated in the evaluate..() function
                         execResponse.responses.Add(evaluateExecOperation(exec));
