@@ -32,14 +32,13 @@ namespace com.hp.siam.core
             {
                 string key = element.Name == "Exec" ? "method" : "name";
                 string name = (string)element.Attribute(key);
-                string value = (string)element.Attribute("value") ?? "";
                 if (element.Name != type.ToString() || string.IsNullOrEmpty(name))
                     return DocumentDispositionCode.InvalidDirective;
 
                 switch (type)
                 {
                     case SiamRequestDirectiveType.Get: directives.Add(new SiamGet() { Name = name }); break;
-                    case SiamRequestDirectiveType.Put: directives.Add(new SiamPut() { Name = name, Value = value }); break;
+                    case SiamRequestDirectiveType.Put: directives.Add(new SiamPut() { Name = name, Value = (string)element.Attribute("value") ?? "" }); break;
                     default:
                         SiamExec exec = new SiamExec() { Method = name };
                         foreach (XElement parameter in element.Elements("Parameter"))

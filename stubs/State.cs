@@ -11,13 +11,12 @@ namespace com.hp.siam.core
         public static readonly Logger logger = new Logger();
         public static readonly ManagedMode managedMode = new ManagedMode();
 
-        public static bool IsRegistered { get; private set; }
+        public static bool IsRegistered { get { return RegisteredProviderCorrelationIdentifier != null; } }
         public static string RegisteredProviderCorrelationIdentifier { get; private set; }
 
         public static void Register(string identifier, string name, string version, string publisher, string correlationId, Guid guid)
         {
             RegisteredProviderCorrelationIdentifier = correlationId;
-            IsRegistered = true;
             logger.information("Registered {0} ({1} {2}, {3}) as {4}", identifier, name, version, publisher, correlationId);
         }
 
