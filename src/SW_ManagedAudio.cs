@@ -282,7 +282,10 @@ namespace com.hp.siam.provider
                             {
                                 // Only parameters named exactly "put" (case-sensitive) are used.
                                 // Each non-empty value is handled as a full Put document, so
-                                // several such parameters are applied in order.
+                                // several such parameters are applied in order. A Put that fails
+                                // fails the item, and the Put responses become its info.
+                                int putCode = (int)DocumentDispositionCode.Success;
+                                string putResponses = "";
                                 foreach (SiamExecParameter b in exec.Parameters)
                                 {
                                     if (b.Name.Equals("put"))
@@ -293,7 +296,10 @@ namespace com.hp.siam.provider
                                             State.logger.verbose("SetComponentManagedMode(), b.Name = {0}", b.Value);
                                             string strPUTXMLDoc = b.Value;
                                             State.logger.verbose("SetComponentManagedMode(), strPUTXMLDoc = {0}", strPUTXMLDoc);
-                                            Put(strPUTXMLDoc, out xmlResponse);
+                                            int putResult = Put(strPUTXMLDoc, out xmlResponse);
+                                            if (putResult != (int)DocumentDispositionCode.Success)
+                                                putCode = putResult;
+                                            putResponses += xmlResponse;
                                         }
                                         else
                                         {
@@ -301,12 +307,13 @@ namespace com.hp.siam.provider
                                         }
                                     }
                                 }
-                                // An accepted SetComponentManagedMode gets exactly one Success item.
+                                // An accepted SetComponentManagedMode gets exactly one item.
+                                ItemDispositionCode managedCode = putCode == (int)DocumentDispositionCode.Success ? ItemDispositionCode.Success : ItemDispositionCode.InvalidParameter;
                                 execResponse.responses.Add(new SiamExecResponseMethodItem()
                                 {
-                                    Code = (int)ItemDispositionCode.Success,
+                                    Code = (int)managedCode,
                                     Method = exec.Method,
-                                    Info = SiamDirective.ItemDispositionCodeDictionary[ItemDispositionCode.Success]
+                                    Info = putResponses == "" ? SiamDirective.ItemDispositionCodeDictionary[managedCode] : putResponses
                                 });
                                 continue;
                             }
@@ -372,7 +379,7 @@ namespace com.hp.siam.provider
                             Code = (int)code,
                             Name = operation.Name,
                             Value = getAudioControlPanelStatus().ToString(),
-                            InterpretAs = "int",
+                            InterpretAs = "bool",
                             Info = SiamDirective.ItemDispositionCodeDictionary[code]
                         };
                     }
@@ -385,7 +392,7 @@ namespace com.hp.siam.provider
                             Code = (int)code,
                             Name = operation.Name,
                             Value = getSoundMode().ToString(),
-                            InterpretAs = "int",
+                            InterpretAs = "string",
                             Info = SiamDirective.ItemDispositionCodeDictionary[code]
                         };
                     }
@@ -398,7 +405,7 @@ namespace com.hp.siam.provider
                             Code = (int)code,
                             Name = operation.Name,
                             Value = getSpeakerNoiseCancellation().ToString(),
-                            InterpretAs = "int",
+                            InterpretAs = "bool",
                             Info = SiamDirective.ItemDispositionCodeDictionary[code]
                         };
                     }
@@ -411,7 +418,7 @@ namespace com.hp.siam.provider
                             Code = (int)code,
                             Name = operation.Name,
                             Value = getMicrophoneNoiseCancellation().ToString(),
-                            InterpretAs = "int",
+                            InterpretAs = "string",
                             Info = SiamDirective.ItemDispositionCodeDictionary[code]
                         };
                     }
@@ -447,7 +454,7 @@ namespace com.hp.siam.provider
                         {
                             Code = (int)code,
                             Name = operation.Name,
-                            Value = identifier,
+                            Value = name,
                             Info = SiamDirective.ItemDispositionCodeDictionary[code]
                         };
                     }
@@ -487,8 +494,7 @@ namespace com.hp.siam.provider
                     {
                         // The value is compared without regard to case, and anything other than
                         // "false" enables the panel, including "0", "no" and an empty string.
-                        enableAudioControlPanel(operation.Value.ToLower() == "false" ? false : true);
-                        ItemDispositionCode code = ItemDispositionCode.Success;
+                        ItemDispositionCode code = enableAudioControlPanel(operation.Value.ToLower() == "false" ? false : true);
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,
@@ -498,9 +504,8 @@ namespace com.hp.siam.provider
                     }
                 case "SOUNDMODE":
                     {
-                        // The text is matched without regard to case. An unrecognised value, or
-                        // "game", keeps the Bypass start value and is still reported as Success.
-                        // For example, "Movie" becomes Movie and "Loud" becomes Bypass.
+                        // The text is matched without regard to case. An unrecognised value
+                        // writes nothing and is answered InvalidParameter.
                         GlobalDefinitions.OutputModeValues mode = GlobalDefinitions.OutputModeValues.Bypass;
                         switch (operation.Value.ToLower())
                         {
@@ -508,12 +513,13 @@ namespace com.hp.siam.provider
                             case "music": mode = GlobalDefinitions.OutputModeValues.Music; break;
                             case "voice": mode = GlobalDefinitions.OutputModeValues.Voice; break;
                             case "movie": mode = GlobalDefinitions.OutputModeValues.Movie; break;
+                            case "game": mode = GlobalDefinitions.OutputModeValues.Game; break;
+                            default: return new SiamPutItemResponse() { Code = (int)ItemDispositionCode.InvalidParameter, Name = operation.Name, Info = SiamDirective.ItemDispositionCodeDictionary[ItemDispositionCode.InvalidParameter] };
                         }
 
-                        // The item code is always Success, whatever setSoundMode returns. A
-                        // registry failure shows only in the verbose log.
-                        setSoundMode(mode);
-                        ItemDispositionCode code = ItemDispositionCode.Success;
+                        // The item carries setSoundMode's code, so a failed write is answered
+                        // InvalidParameter.
+                        ItemDispositionCode code = setSoundMode(mode);
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,
@@ -525,8 +531,7 @@ namespace com.hp.siam.provider
                     {
                         // As with the control panel, only "false" in any case disables; every
                         // other string enables.
-                        setSpeakerNoiseCancellation(operation.Value.ToLower() == "false" ? false : true);
-                        ItemDispositionCode code = ItemDispositionCode.Success;
+                        ItemDispositionCode code = setSpeakerNoiseCancellation(operation.Value.ToLower() == "false" ? false : true);
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,
@@ -536,20 +541,22 @@ namespace com.hp.siam.provider
                     }
                 case "MICROPHONENOISECANCELLATION":
                     {
-                        // An unrecognised value keeps ASR, and "bypass" also lands on ASR because
-                        // it has no case here. For example, "Conference" becomes Conference and ""
-                        // becomes ASR.
+                        // As with the sound mode, an unrecognised value writes nothing and is
+                        // answered InvalidParameter.
                         GlobalDefinitions.SspValues mode = GlobalDefinitions.SspValues.ASR;
                         switch (operation.Value.ToLower())
                         {
                             case "onlymyvoice": mode = GlobalDefinitions.SspValues.OnlyMyVoice; break;
                             case "conference": mode = GlobalDefinitions.SspValues.Conference; break;
+                            case "bypass": mode = GlobalDefinitions.SspValues.Bypass; break;
+                            case "asr": mode = GlobalDefinitions.SspValues.ASR; break;
+                            case "multiangle": mode = GlobalDefinitions.SspValues.MultiAngle; break;
+                            case "voicerecog": mode = GlobalDefinitions.SspValues.VoiceRecog; break;
+                            default: return new SiamPutItemResponse() { Code = (int)ItemDispositionCode.InvalidParameter, Name = operation.Name, Info = SiamDirective.ItemDispositionCodeDictionary[ItemDispositionCode.InvalidParameter] };
                         }
 
-                        // The setter's return value is not used here, so a failed write still
-                        // yields a Success item.
-                        setMicrophoneNoiseCancellation(mode);
-                        ItemDispositionCode code = ItemDispositionCode.Success;
+                        // The setter's code becomes the item's, as for the sound mode.
+                        ItemDispositionCode code = setMicrophoneNoiseCancellation(mode);
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,

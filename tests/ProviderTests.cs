@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
+using System.Xml.Linq;
 using com.hp.siam.core;
 using com.hp.siam.models;
 using com.hp.siam.provider;
@@ -78,7 +79,7 @@ public class ProviderTests : IClassFixture<BoundProvider>
         string response;
         Assert.Equal(0, SW_ManagedAudio.Get("<SiamRequest><Get name=\"speakerNoiseCancellation\"/><Get name=\"Version\"/><Get name=\"Volume\"/></SiamRequest>", out response));
         Assert.Equal("<SiamResponse code=\"0\">"
-            + "<Item code=\"0\" name=\"speakerNoiseCancellation\" value=\"False\" interpretAs=\"int\" info=\"Success\" />"
+            + "<Item code=\"0\" name=\"speakerNoiseCancellation\" value=\"False\" interpretAs=\"bool\" info=\"Success\" />"
             + "<Item code=\"0\" name=\"Version\" value=\"1.0.7.0\" interpretAs=\"\" info=\"Success\" />"
             + "<Item code=\"1\" name=\"Volume\" value=\"\" interpretAs=\"\" info=\"Invalid parameter\" /></SiamResponse>", response);
 
@@ -100,7 +101,7 @@ public class ProviderTests : IClassFixture<BoundProvider>
         Assert.Equal(3, Value("ModeStatus"));
 
         SW_ManagedAudio.Get("<SiamRequest><Get name=\"SoundMode\"/></SiamRequest>", out response);
-        Assert.Contains("value=\"Movie\"", response);
+        Assert.Contains("value=\"Movie\" interpretAs=\"string\"", response);
     }
 
     [Fact]
@@ -124,8 +125,15 @@ public class ProviderTests : IClassFixture<BoundProvider>
         Assert.NotEqual(1, Value("SspStatus"));
 
         Assert.Equal(0, SW_ManagedAudio.Exec("<SiamRequest><Exec method=\"SetComponentManagedMode\"><Parameter name=\"put\" value=\"" + put + "\"/></Exec></SiamRequest>", out response));
-        Assert.Equal("<SiamResponse code=\"0\"><Item code=\"0\" method=\"SetComponentManagedMode\" info=\"Success\" /></SiamResponse>", response);
+        XElement item = XElement.Parse(response).Elements("Item").Single();
+        Assert.Equal(new[] { "0", "SetComponentManagedMode", "<SiamResponse code=\"0\"><Item code=\"0\" name=\"MicrophoneNoiseCancellation\" info=\"Success\" /></SiamResponse>" },
+            new[] { (string)item.Attribute("code"), (string)item.Attribute("method"), (string)item.Attribute("info") });
         Assert.Equal(1, Value("SspStatus"));
         AssertCommands(("Mgmt-MicMode", 1), ("Mgmt-Flow", 1));
+
+        // A nested document that Put refuses fails the item.
+        string get = System.Security.SecurityElement.Escape("<SiamRequest><Get name=\"SoundMode\"/></SiamRequest>");
+        SW_ManagedAudio.Exec("<SiamRequest><Exec method=\"SetComponentManagedMode\"><Parameter name=\"put\" value=\"" + get + "\"/></Exec></SiamRequest>", out response);
+        Assert.Equal("1", (string)XElement.Parse(response).Element("Item").Attribute("code"));
     }
 }
