@@ -284,7 +284,7 @@ namespace com.hp.siam.provider
                                 // Each non-empty value is handled as a full Put document, so
                                 // several such parameters are applied in order. A Put that fails
                                 // fails the item, and the Put responses become its info.
-                                int putCode = (int)DocumentDispositionCode.Success;
+                                ItemDispositionCode managedCode = ItemDispositionCode.Success;
                                 string putResponses = "";
                                 foreach (SiamExecParameter b in exec.Parameters)
                                 {
@@ -296,9 +296,8 @@ namespace com.hp.siam.provider
                                             State.logger.verbose("SetComponentManagedMode(), b.Name = {0}", b.Value);
                                             string strPUTXMLDoc = b.Value;
                                             State.logger.verbose("SetComponentManagedMode(), strPUTXMLDoc = {0}", strPUTXMLDoc);
-                                            int putResult = Put(strPUTXMLDoc, out xmlResponse);
-                                            if (putResult != (int)DocumentDispositionCode.Success)
-                                                putCode = putResult;
+                                            if (Put(strPUTXMLDoc, out xmlResponse) != (int)DocumentDispositionCode.Success)
+                                                managedCode = ItemDispositionCode.InvalidParameter;
                                             putResponses += xmlResponse;
                                         }
                                         else
@@ -308,7 +307,6 @@ namespace com.hp.siam.provider
                                     }
                                 }
                                 // An accepted SetComponentManagedMode gets exactly one item.
-                                ItemDispositionCode managedCode = putCode == (int)DocumentDispositionCode.Success ? ItemDispositionCode.Success : ItemDispositionCode.InvalidParameter;
                                 execResponse.responses.Add(new SiamExecResponseMethodItem()
                                 {
                                     Code = (int)managedCode,
