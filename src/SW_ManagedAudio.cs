@@ -105,7 +105,7 @@ namespace com.hp.siam.provider
         public bool SpeakerNoiseCancellation
         {
             get { return getSpeakerNoiseCancellation(); }
-            set { State.logger.information("Set speaker noise cancellation=" + ((value) ? "True" : "False")); setSpeakerNoiseCancellation(value); }
+            set { State.logger.information("Set speaker noise cancellation=" + value.ToString()); setSpeakerNoiseCancellation(value); }
         }
 
         [System.Management.Instrumentation.ManagementQualifier("Description", Value = "Gets the microphone noise cancellation setting: OnlyMyVoice, Conference")]
@@ -266,7 +266,7 @@ namespace com.hp.siam.provider
                             // If managed mode is refused, one InvalidParameter item is added, and
                             // continue skips evaluateExecOperation, so the directive gets exactly
                             // one response.
-                            if (false == State.managedMode.SetComponentManagedMode(exec, State.RegisteredProviderCorrelationIdentifier))
+                            if (!State.managedMode.SetComponentManagedMode(exec, State.RegisteredProviderCorrelationIdentifier))
                             {
                                 SiamExecResponseMethodItem bad = new SiamExecResponseMethodItem()
                                 {
@@ -492,7 +492,7 @@ namespace com.hp.siam.provider
                     {
                         // The value is compared without regard to case, and anything other than
                         // "false" enables the panel, including "0", "no" and an empty string.
-                        ItemDispositionCode code = enableAudioControlPanel(operation.Value.ToLower() == "false" ? false : true);
+                        ItemDispositionCode code = enableAudioControlPanel(operation.Value.ToLower() != "false");
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,
@@ -529,7 +529,7 @@ namespace com.hp.siam.provider
                     {
                         // As with the control panel, only "false" in any case disables; every
                         // other string enables.
-                        ItemDispositionCode code = setSpeakerNoiseCancellation(operation.Value.ToLower() == "false" ? false : true);
+                        ItemDispositionCode code = setSpeakerNoiseCancellation(operation.Value.ToLower() != "false");
                         return new SiamPutItemResponse()
                         {
                             Code = (int)code,
@@ -588,7 +588,7 @@ namespace com.hp.siam.provider
                 // so a missing value reads as false.
                 GlobalDefinitions.MgmtValues value = GlobalDefinitions.MgmtValues.Disabled;
                 RegistryUtils.Read<GlobalDefinitions.MgmtValues>(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "ControlPanelStatus", ref value);
-                return value == GlobalDefinitions.MgmtValues.Enabled ? true : false;
+                return value == GlobalDefinitions.MgmtValues.Enabled;
             }
             catch (Exception ex)
             {
@@ -622,7 +622,7 @@ namespace com.hp.siam.provider
             {
                 GlobalDefinitions.IbnrValues value = GlobalDefinitions.IbnrValues.AlwaysOff;
                 RegistryUtils.Read<GlobalDefinitions.IbnrValues>(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "IbnrStatus", ref value);
-                return value == GlobalDefinitions.IbnrValues.AlwaysOn ? true : false;
+                return value == GlobalDefinitions.IbnrValues.AlwaysOn;
             }
             catch (Exception ex)
             {
@@ -686,7 +686,7 @@ namespace com.hp.siam.provider
                 WriteDefaultValues();
 
                 // set the ditto status
-                RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "Mgmt-CpAccess", enable == false ? (int)GlobalDefinitions.MgmtValues.Disabled : (int)GlobalDefinitions.MgmtValues.Enabled);
+                RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "Mgmt-CpAccess", !enable ? (int)GlobalDefinitions.MgmtValues.Disabled : (int)GlobalDefinitions.MgmtValues.Enabled);
 
                 // set the command flow
                 int cmdFlow = 1;
@@ -695,8 +695,8 @@ namespace com.hp.siam.provider
                 RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "Mgmt-SmartAudio", cmdFlow);
 
                 // update the status value if it has changed
-                RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "ControlPanelStatus", enable == false ? (int)GlobalDefinitions.MgmtValues.Disabled : (int)GlobalDefinitions.MgmtValues.Enabled);
-                State.logger.information("Enable Audio Control Panel=" + (enable == true ? "ON" : "OFF"));
+                RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "ControlPanelStatus", !enable ? (int)GlobalDefinitions.MgmtValues.Disabled : (int)GlobalDefinitions.MgmtValues.Enabled);
+                State.logger.information("Enable Audio Control Panel=" + (enable ? "ON" : "OFF"));
                 return ItemDispositionCode.Success;
             }
             catch (Exception ex)
@@ -750,7 +750,7 @@ namespace com.hp.siam.provider
                 WriteDefaultValues();
 
                 // set the setting
-                int noiseCancel = enable == false ? (int)GlobalDefinitions.IbnrValues.AlwaysOff : (int)GlobalDefinitions.IbnrValues.AlwaysOn;
+                int noiseCancel = !enable ? (int)GlobalDefinitions.IbnrValues.AlwaysOff : (int)GlobalDefinitions.IbnrValues.AlwaysOn;
                 // noiseCancel only ever holds AlwaysOn or AlwaysOff. getSpeakerNoiseCancellation
                 // reports true only for AlwaysOn, so the mirror written below always reads back as
                 // the requested bool.
@@ -762,7 +762,7 @@ namespace com.hp.siam.provider
 
                 // update the status value if it has changed
                 RegistryUtils.Write(RegistryHive.LocalMachine, GlobalDefinitions.AppSyncKey, "IbnrStatus", noiseCancel);
-                State.logger.information("Set Speaker Noise Cancellation=" + (enable == true ? "ON" : "OFF"));
+                State.logger.information("Set Speaker Noise Cancellation=" + (enable ? "ON" : "OFF"));
                 return ItemDispositionCode.Success;
             }
             catch (Exception ex)
