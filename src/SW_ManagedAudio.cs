@@ -286,15 +286,15 @@ namespace com.hp.siam.provider
                                 // fails the item, and the Put responses become its info.
                                 ItemDispositionCode managedCode = ItemDispositionCode.Success;
                                 string putResponses = "";
-                                foreach (SiamExecParameter b in exec.Parameters)
+                                foreach (SiamExecParameter parameter in exec.Parameters)
                                 {
-                                    if (b.Name.Equals("put"))
+                                    if (parameter.Name.Equals("put"))
                                     {
-                                        if (!string.IsNullOrEmpty(b.Value))
+                                        if (!string.IsNullOrEmpty(parameter.Value))
                                         {
-                                            State.logger.verbose("SetComponentManagedMode(), b.Name = {0}", b.Name);
-                                            State.logger.verbose("SetComponentManagedMode(), b.Name = {0}", b.Value);
-                                            string strPUTXMLDoc = b.Value;
+                                            State.logger.verbose("SetComponentManagedMode(), parameter.Name = {0}", parameter.Name);
+                                            State.logger.verbose("SetComponentManagedMode(), parameter.Value = {0}", parameter.Value);
+                                            string strPUTXMLDoc = parameter.Value;
                                             State.logger.verbose("SetComponentManagedMode(), strPUTXMLDoc = {0}", strPUTXMLDoc);
                                             if (Put(strPUTXMLDoc, out xmlResponse) != (int)DocumentDispositionCode.Success)
                                                 managedCode = ItemDispositionCode.InvalidParameter;
@@ -302,7 +302,7 @@ namespace com.hp.siam.provider
                                         }
                                         else
                                         {
-                                            State.logger.verbose("SetComponentManagedMode(), b.Value is empty");
+                                            State.logger.verbose("SetComponentManagedMode(), parameter.Value is empty");
                                         }
                                     }
                                 }
