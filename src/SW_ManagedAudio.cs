@@ -97,7 +97,7 @@ namespace com.hp.siam.provider
             get { return (int)getSoundMode(); }
             // The setter casts the int without checking its range. setSoundMode then writes any
             // value it does not know as All.
-            set { State.logger.information("Set sound mode=" + value.ToString()); setSoundMode((CxAudioSvc.Util.GlobalDefinitions.OutputModeValues)value); }
+            set { State.logger.information("Set sound mode=" + value.ToString()); setSoundMode((GlobalDefinitions.OutputModeValues)value); }
         }
 
         [System.Management.Instrumentation.ManagementQualifier("Description", Value = "Gets the speaker noise cancellation setting: True, False")]
@@ -115,7 +115,7 @@ namespace com.hp.siam.provider
             get { return (int)getMicrophoneNoiseCancellation(); }
             // The int is cast to SspValues without checking. An unknown value is written as All by
             // setMicrophoneNoiseCancellation.
-            set { State.logger.information("Set microphone noise cancellation=" + value.ToString()); setMicrophoneNoiseCancellation((CxAudioSvc.Util.GlobalDefinitions.SspValues)value); }
+            set { State.logger.information("Set microphone noise cancellation=" + value.ToString()); setMicrophoneNoiseCancellation((GlobalDefinitions.SspValues)value); }
         }
 
         #endregion
@@ -332,7 +332,7 @@ namespace com.hp.siam.provider
 
         #endregion Instance Management Tasks
 
-        #region Evalutation
+        #region Evaluation
 
         private static SiamExecResponseMethodItem evaluateExecOperation(SiamExec operation)
         {
